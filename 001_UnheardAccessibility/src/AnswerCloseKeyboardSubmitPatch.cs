@@ -33,7 +33,7 @@ namespace UnheardAccessibility {
       _openings.Add(panel, new OpeningState {
         Manager = game,
         Timeline = game.StoryTimeline,
-        WasPlaying = game.CurrentGameState == GameMgr.GameState.PLAY
+        WasPlaying = game.CurrentGameState == GameMgr.GameState.Play
       });
     }
 
@@ -64,7 +64,7 @@ namespace UnheardAccessibility {
         OpeningState opening;
         if (!_openings.TryGetValue(panel, out opening)) continue;
         if (opening.Manager == GameMgr.GetInstance)
-          opening.WasPlaying = opening.Manager.CurrentGameState == GameMgr.GameState.PLAY;
+          opening.WasPlaying = opening.Manager.CurrentGameState == GameMgr.GameState.Play;
       }
     }
 

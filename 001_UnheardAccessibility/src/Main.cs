@@ -326,7 +326,7 @@ namespace UnheardAccessibility
             SceneManager.sceneLoaded -= OnSceneLoaded;
             if (harmony != null)
             {
-                harmony.UnpatchSelf();
+                harmony.UnpatchAll(harmony.Id);
                 harmony = null;
             }
             ScreenReader.Shutdown();
