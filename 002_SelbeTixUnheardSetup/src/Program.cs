@@ -73,7 +73,7 @@ namespace SelbeTix.UnheardSetup
             string target = Path.GetFullPath(Path.Combine(root, relative.Replace('/', '\\')));
             // The trailing separator stops a sibling such as "C:\Game2" from passing as inside
             // "C:\Game".
-            string prefix = root.TrimEnd('\\') + "\\";
+            string prefix = root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             if (!target.StartsWith(prefix, StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("安装文件超出了游戏目录。");
             // 检测目标路径及其所有父文件夹是否存在链接或目录联接。
             for (string current = target; !string.IsNullOrEmpty(current); current = Path.GetDirectoryName(current))
