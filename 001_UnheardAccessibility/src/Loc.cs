@@ -157,7 +157,7 @@ namespace UnheardAccessibility
                 // Start screens and menus.
                 ["start_menu"] = "开始菜单。{0}",
                 ["start_menu_returned"] = "已回到开始菜单",
-                ["start_continue"] = "继续",
+                ["start_disclaimer"] = "{0}。按回车继续",
                 ["start_action_failed"] = "无法执行这个操作",
                 ["ui_action_failed"] = "无法执行这个操作",
                 ["ui_toggle"] = "{0}：{1}",

@@ -136,11 +136,10 @@ namespace UnheardAccessibility
             {
                 _surface = "disclaimer";
                 _state = AccessStateManager.State.License;
-                _items.Add(new FocusItem { Id = "start-disclaimer-text", Describe = () => disclaimer.text.Trim(), Activate = () => true });
                 _items.Add(new FocusItem
                 {
-                    Id = "start-disclaimer-continue",
-                    Label = Loc.Get("start_continue"),
+                    Id = "start-disclaimer",
+                    Describe = () => Loc.Get("start_disclaimer", disclaimer.text.Trim()),
                     Activate = () => StartupDisclaimerTransitionPatch.Continue(owner)
                 });
             }
