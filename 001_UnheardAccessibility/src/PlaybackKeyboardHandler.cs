@@ -34,7 +34,7 @@ namespace UnheardAccessibility
             }
 
             bool position = Input.GetKeyDown(KeyCode.P);
-            if (!CanSeekInvestigation()) return true;
+            if (!CanSeekInvestigation()) return false;
             int direction = Input.GetKeyDown(KeyCode.LeftArrow) ? -1 : 1;
             double step = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)
                 ? 10 : 5;

@@ -76,6 +76,8 @@ namespace UnheardAccessibility.Tests
 
         public void Dispose()
         {
+            // A frame with no key releases the last keys, so the next game starts with none held.
+            Host.Frame();
             UnityEngine.Object.Destroy(_loader);
             SceneManager.LoadScene("Empty");
             Console.SetOut(_console);
