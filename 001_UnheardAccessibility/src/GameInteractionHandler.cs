@@ -202,7 +202,7 @@ namespace UnheardAccessibility
         private void Speak(string announcement)
         {
             string speech = _items[_index].GetSpeechText();
-            ScreenReader.Say(string.IsNullOrEmpty(announcement) ? speech : announcement + "。" + speech);
+            ScreenReader.Say(string.IsNullOrEmpty(announcement) ? speech : announcement.TrimEnd('。') + "。" + speech);
         }
 
         /// <summary>A held item (a person being followed) is released by Enter; any other is activated.</summary>
@@ -287,8 +287,9 @@ namespace UnheardAccessibility
                 _returnAnnounce = announce;
             }
             _index = _items.FindIndex(item => item.Id == wanted);
-            // A vanished item leaves focus at the same position on the same surface.
-            if (_index < 0) _index = oldSurface == _surface ? Mathf.Clamp(oldIndex, 0, Mathf.Max(0, _items.Count - 1)) : 0;
+            // A vanished item leaves focus at the same position on the same surface; a list that
+            // remembers nothing starts at its first item.
+            if (_index < 0) _index = oldSurface == _surface && wanted == previous ? Mathf.Clamp(oldIndex, 0, Mathf.Max(0, _items.Count - 1)) : 0;
             return _surface;
         }
 
