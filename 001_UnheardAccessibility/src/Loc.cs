@@ -191,9 +191,9 @@ namespace UnheardAccessibility
                 ["fatal_new_game_started"] = "DLC新游戏已开始",
 
                 // Ending credits.
-                ["ghost_credit_empty"] = "演职员表",
+                ["ghost_credit_empty"] = "制作人员名单",
                 ["main_credits_opening"] = "片尾开始",
-                ["main_credits_rolling"] = "演职员表滚动中",
+                ["main_credits_rolling"] = "制作人员名单滚动中",
                 ["main_credits_waiting"] = "片尾视频准备中",
             };
 
