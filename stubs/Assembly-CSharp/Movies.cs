@@ -47,11 +47,13 @@ public class ThirdDLCEndingLogic : MonoBehaviour
         ChooseNamePanel.gameObject.SetActive(false);
     }
 
-    /// <summary>Moves on to the next question.</summary>
+    /// <summary>Moves on to the next question, whose answer panel is closed and its slot empty.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GotoNextStatus()
     {
         CurrentIndex++;
+        AnswerPanel.gameObject.SetActive(false);
+        AnswerPanel.CurrentLockFrame.Flagged = false;
     }
 }
 
