@@ -45,7 +45,7 @@ internal static class TimeJumpValue
             return false;
         }
 
-        seconds = minutes * 60 + rest;
+        seconds = parts.Length == 2 ? minutes * 60 + rest : minutes;
         return true;
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine.SceneManagement
         {
             { DontDestroyHandle, "DontDestroyOnLoad" }, { 1, "Boot" },
         };
-        private static int _active = 1;
+        private static int _active = 1, _last = 1;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -49,7 +49,7 @@ namespace UnityEngine.SceneManagement
                 o.SceneHandle != DontDestroyHandle).ToList())
                 Object.Destroy(root);
             _names.Remove(_active);
-            _active = _names.Keys.Max() + 1;
+            _active = ++_last;
             _names[_active] = sceneName;
             sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         }

@@ -7,11 +7,13 @@ namespace UnheardAccessibility.Tests
 {
     public class StartMenuTests
     {
-        /// <summary>The start scene as it stands once the language is chosen: the licence is up.</summary>
+        /// <summary>The start scene as it opens, on the language choice, with the licence behind it.</summary>
         private static void BuildStartScene()
         {
             Canvas canvas = Canvas();
             StartMenuSettingComponent owner = Add<StartMenuSettingComponent>("StartMenu", canvas);
+            GameObject language = Panel("Language", owner);
+            Button("简体中文", language.transform, () => { language.SetActive(false); owner._startFadeLanguage(); });
             owner.UserLicenseObject = Add<StartMenuUserLicense>("License", owner);
             StartMenuUserLicense license = owner.UserLicenseObject;
             license.StartMenuComponent = owner;
@@ -27,6 +29,7 @@ namespace UnheardAccessibility.Tests
             UIMainMenuComponent menu = Add<UIMainMenuComponent>("Menu", owner.StartMainMenu.transform);
             menu.IsStartMenu = true;
             menu.ButtonLstObject = Panel("Buttons", menu);
+            license.gameObject.SetActive(false);
             foreach (string label in new[] { "新游戏", "继续游戏", "退出游戏" })
             {
                 UIMainMenuButton entry = Button(label, menu.ButtonLstObject.transform).gameObject.AddComponent<UIMainMenuButton>();
@@ -36,10 +39,12 @@ namespace UnheardAccessibility.Tests
         }
 
         [Fact]
-        public void TheLicenceDisclaimerAndMainMenuAreReadAndWorkedInTurn()
+        public void TheLanguageLicenceDisclaimerAndMainMenuAreReadAndWorkedInTurn()
         {
             using (var game = new Game("StartMenu", BuildStartScene))
             {
+                Assert.Equal(new[] { "简体中文" }, game.Press());
+                game.Press(KeyCode.Return);
                 Assert.Equal(new[] { "用户协议正文" }, game.Press());
                 Assert.Equal(new[] { "同意" }, game.Press(KeyCode.DownArrow));
                 game.Press(KeyCode.Return);
@@ -57,6 +62,7 @@ namespace UnheardAccessibility.Tests
         {
             using (var game = new Game("StartMenu", BuildStartScene))
             {
+                game.Press(KeyCode.Return);
                 game.Press();
                 game.Press(KeyCode.End);
                 game.Press(KeyCode.Return);
