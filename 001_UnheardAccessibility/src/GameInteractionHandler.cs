@@ -215,10 +215,9 @@ namespace UnheardAccessibility
                 return;
             }
             if (_lists.RefreshRequested || !InGame()) return;
-            string surface = _surface;
             Refresh();
             if (item.Success != null) ScreenReader.Say(item.GetActivationSpeechText());
-            else if (_surface == surface && _items.Count > 0) Speak(null);
+            else if (_items.Count > 0) Speak(null);
         }
 
         private void Clear(FocusItem item)

@@ -35,5 +35,41 @@ namespace UnheardAccessibility.Tests
                 Assert.Equal(new[] { "没有编号29" }, game.Press(KeyCode.Keypad9));
             }
         }
+
+        [Fact]
+        public void AnAnswerSlotTakesAPickedNameThatDeleteClearsAndBackspaceClosesThePanel()
+        {
+            var (game, map) = Map();
+            using (game)
+            {
+                game.Press();
+                game.Press(KeyCode.Alpha3);
+                Assert.Equal(new[] { "第1个答案：未选择" }, game.Press(KeyCode.Return));
+                Assert.Equal(new[] { "1号，张三" }, game.Press(KeyCode.Return));
+                game.Press(KeyCode.DownArrow);
+                Assert.Equal(new[] { "已选择李四" }, game.Press(KeyCode.Return));
+                Assert.Equal(new[] { "第1个答案：已选择：李四" }, game.Press(KeyCode.F2));
+                Assert.Equal(new[] { "已清除第1个答案的选择" }, game.Press(KeyCode.Delete));
+                game.Press(KeyCode.Backspace);
+                Assert.False(map.Root.AnswerPanel.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void EnterFollowsAPersonAndEnterAgainStopsFollowing()
+        {
+            var (game, map) = Map();
+            using (game)
+            {
+                game.Press();
+                game.Press(KeyCode.Alpha2);
+                game.Press(KeyCode.DownArrow);
+                Assert.Equal(new[] { "开始跟随人物2" }, game.Press(KeyCode.Return));
+                Assert.Equal(1, map.Player.CurrentRoomIndex);
+                Assert.Equal(new[] { "人物2，在书房，正在跟随" }, game.Press(KeyCode.F2));
+                Assert.Equal(new[] { "停止跟随人物2" }, game.Press(KeyCode.Return));
+                Assert.Null(map.Player.FollowedActor);
+            }
+        }
     }
 }

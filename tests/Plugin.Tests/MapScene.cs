@@ -68,6 +68,7 @@ namespace UnheardAccessibility.Tests
             AnswerPanelController answer = map.Root.AnswerPanel.AddComponent<AnswerPanelController>();
             NameFrameUI frame = Add<NameFrameUI>("Frame", answer);
             frame.NameText = Text(string.Empty, frame);
+            frame.ClearBtn = Button("清除", frame, frame.OnClickClearBtn);
             map.Frames.Add(frame);
             Button("CloseBtn", answer, answer.OnClickClose);
             return map;

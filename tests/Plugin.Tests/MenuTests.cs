@@ -59,7 +59,7 @@ namespace UnheardAccessibility.Tests
         }
 
         [Fact]
-        public void ThePauseMenuOpensTheOptionsWhoseCheckChangesWithRight()
+        public void ThePauseMenuOpensTheOptionsWhoseCheckChangesWithRightAndBackspaceCloses()
         {
             UIMainMenuOption option = null;
             using (var game = new Game("Level1", () => option = BuildPauseMenu()))
@@ -67,9 +67,13 @@ namespace UnheardAccessibility.Tests
                 Assert.Equal(new[] { "暂停。继续游戏" }, game.Press());
                 Assert.Equal(new[] { "设置" }, game.Press(KeyCode.DownArrow));
                 game.Press(KeyCode.Return);
+                // Enter still held acts on nothing in the options it opened.
+                Assert.Empty(game.Press(KeyCode.Return));
                 Assert.Equal(new[] { "设置。全屏：关" }, game.Press());
                 Assert.Equal(new[] { "全屏：开" }, game.Press(KeyCode.RightArrow));
                 Assert.True(option.BtnFullScreen.IsCheck());
+                game.Press(KeyCode.Backspace);
+                Assert.Equal(new[] { "暂停。继续游戏" }, game.Press());
             }
         }
 
