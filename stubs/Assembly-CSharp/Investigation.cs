@@ -146,8 +146,7 @@ public class AnswerPanelController : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnEnable()
     {
-        GameMgr game = GameMgr.GetInstance;
-        if (game != null && game.CurrentGameState == GameMgr.GameState.Play) UIRoot.GetInstance.OnPressPause();
+        PauseStory();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -155,6 +154,12 @@ public class AnswerPanelController : MonoBehaviour
     {
         PlayPanelController playback = PlayPanelOf(UIRoot.GetInstance);
         if (playback != null) playback.OnClickResume();
+    }
+
+    internal static void PauseStory()
+    {
+        GameMgr game = GameMgr.GetInstance;
+        if (game != null && game.CurrentGameState == GameMgr.GameState.Play) UIRoot.GetInstance.OnPressPause();
     }
 
     internal static PlayPanelController PlayPanelOf(UIRoot root)
@@ -196,8 +201,7 @@ public class SpecialAnswerPanelController : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnEnable()
     {
-        GameMgr game = GameMgr.GetInstance;
-        if (game != null && game.CurrentGameState == GameMgr.GameState.Play) UIRoot.GetInstance.OnPressPause();
+        AnswerPanelController.PauseStory();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
