@@ -149,11 +149,14 @@ namespace UnheardAccessibility
             if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(null);
             if (_items.Count == 0) return true;
 
-            bool up = Input.GetKeyDown(KeyCode.UpArrow);
+            // G, H, numbers and the quick people list's arrows belong to the lists.
             if ((_surface == "map" || _surface == "names") && _lists.HandleKeys(_items, _index, Select))
             {
+                if (_lists.RefreshRequested) Announce();
+                return true;
             }
-            else if (up || Input.GetKeyDown(KeyCode.DownArrow))
+            bool up = Input.GetKeyDown(KeyCode.UpArrow);
+            if (up || Input.GetKeyDown(KeyCode.DownArrow))
             {
                 Select(Mathf.Clamp(_index + (up ? -1 : 1), 0, _items.Count - 1));
             }
