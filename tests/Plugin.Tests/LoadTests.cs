@@ -7,14 +7,18 @@ namespace UnheardAccessibility.Tests
     public class LoadTests
     {
         [Fact]
-        public void AwakeAppliesEveryPatchAndLogsTheLoadedLine()
+        public void AwakeLoadsTolkAndAppliesEveryPatchWhichDestroyTakesOut()
         {
             using (var game = new Game("StartMenu"))
             {
+                Assert.Contains("Tolk initialized.", game.Log);
                 Assert.Contains("Playback hotkey patch applied.", game.Log);
                 Assert.Contains("Unheard Accessibility loaded; staged accessibility handlers are ready.", game.Log);
                 Assert.DoesNotContain("patch failed", game.Log);
+                Assert.True(HarmonyLib.Harmony.HasAnyPatches(Main.PluginGuid));
             }
+            // Destroying the plugin takes its patches out again.
+            Assert.False(HarmonyLib.Harmony.HasAnyPatches(Main.PluginGuid));
         }
 
         [Fact]
