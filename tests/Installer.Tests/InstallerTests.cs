@@ -47,6 +47,22 @@ namespace Installer.Tests
         }
 
         [Fact]
+        public void ThePickerRefusesAnInvalidFolderWithItsReasonAndTakesAValidOne()
+        {
+            using (var steam = new SteamGame())
+            using (var screen = new Screen())
+            {
+                // Mono's picker opens on Desktop with nothing selected (the discovered folder is not
+                // shown): Up selects Desktop, Down its Personal (HOME, no game), Right opens it and
+                // Down its folder Game; Return is OK.
+                string chosen = SteamGame.MakeGame(System.IO.Path.Combine(steam.Home, "Game"));
+                string output = steam.Run(screen, new[] { "3", "", "4" }, "Up Down Return", "Up Down Right Down Return");
+                Assert.Contains("所选文件夹不是有效的游戏目录。请选择包含 Unheard.exe 和 Unheard_Data 文件夹的游戏根目录。\n按回车重新选择游戏文件夹，输入4返回菜单。\n", output);
+                Assert.Contains("当前游戏目录：" + chosen + "\n", output);
+            }
+        }
+
+        [Fact]
         public void SharedFilesAreRestoredOrKeptForOtherMods()
         {
             using (var steam = new SteamGame())

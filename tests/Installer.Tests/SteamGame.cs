@@ -19,15 +19,13 @@ namespace Installer.Tests
     {
         static readonly string Exe = typeof(SteamGame).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "Installer").Value;
         readonly string temp = Path.Combine(Path.GetTempPath(), "InstallerTests-" + Guid.NewGuid().ToString("N"));
-        public readonly string Game;
+        public readonly string Game, Home;
 
         public SteamGame()
         {
             string steam = Path.Combine(temp, "Steam"), library = Path.Combine(temp, "SteamLibrary");
-            Game = Path.Combine(library, "steamapps", "common", "任意 安装名");
-            // The smallest folder ValidateGame accepts: Unheard.exe with MZ and PE i386 header bytes.
-            var exe = new byte[512]; exe[0] = 0x4d; exe[1] = 0x5a; exe[0x3c] = 0x80; exe[0x80] = 0x50; exe[0x81] = 0x45; exe[0x84] = 0x4c; exe[0x85] = 1;
-            Put("Unheard.exe", exe); Put("Unheard_Data/Managed/Assembly-CSharp.dll", "game data"); Put("UnityPlayer.dll", "engine");
+            Game = MakeGame(Path.Combine(library, "steamapps", "common", "任意 安装名"));
+            Home = Path.Combine(temp, "home");
             Write(Path.Combine(library, "steamapps", "appmanifest_942970.acf"), "\"AppState\" { \"installdir\" \"任意 安装名\" }");
             Write(Path.Combine(steam, "steamapps", "libraryfolders.vdf"), "\"libraryfolders\" { \"1\" { \"path\" \"" + library + "\" } }");
             // Mono keeps its emulated registry under $HOME/.mono/registry; its C# shell writes SteamPath there.
@@ -36,31 +34,49 @@ namespace Installer.Tests
             using (Process process = Start("csharp", script)) { process.StandardInput.Close(); process.WaitForExit(); Assert.Equal(0, process.ExitCode); }
         }
 
-        /// <summary>Answers the installer's prompts in turn. Standard input stays open, so the program must end by itself.</summary>
-        public string Run(params string[] answers)
+        /// <summary>The smallest folder ValidateGame accepts: Unheard.exe with MZ and PE i386 header bytes.</summary>
+        public static string MakeGame(string root)
         {
-            using (Process process = Start("mono", "\"" + Exe + "\""))
+            var exe = new byte[512]; exe[0] = 0x4d; exe[1] = 0x5a; exe[0x3c] = 0x80; exe[0x80] = 0x50; exe[0x81] = 0x45; exe[0x84] = 0x4c; exe[0x85] = 1;
+            Write(Path.Combine(root, "Unheard.exe"), exe); Write(Path.Combine(root, "Unheard_Data/Managed/Assembly-CSharp.dll"), "game data"); Write(Path.Combine(root, "UnityPlayer.dll"), "engine");
+            return root;
+        }
+
+        /// <summary>Answers the installer's prompts in turn. Standard input stays open, so the program must end by itself.</summary>
+        public string Run(params string[] answers) { return Run(null, answers); }
+
+        /// <summary>Run, with the program on the screen: each folder picker it opens, in turn, is typed the next of the keys.</summary>
+        public string Run(Screen screen, string[] answers, params string[] pickerKeys)
+        {
+            using (Process process = Start("mono", "\"" + Exe + "\"", screen?.Display))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
-                foreach (string answer in answers) process.StandardInput.WriteLine(answer);
-                process.StandardInput.Flush();
-                bool exited = process.WaitForExit(30000); if (!exited) process.Kill();
-                Assert.True(exited && process.ExitCode == 0, "The installer did not exit by itself:\n" + output.Result);
+                bool exited = false, opened = true;
+                try
+                {
+                    foreach (string answer in answers) process.StandardInput.WriteLine(answer);
+                    process.StandardInput.Flush();
+                    foreach (string keys in pickerKeys) opened = opened && screen.Type(keys);
+                    exited = opened && process.WaitForExit(30000);
+                }
+                finally { if (!exited && !process.HasExited) process.Kill(); }
+                Assert.True(exited && process.ExitCode == 0, (opened ? "The installer did not exit by itself:\n" : "A folder picker did not open:\n") + output.Result);
                 return output.Result;
             }
         }
 
-        Process Start(string program, string arguments)
+        Process Start(string program, string arguments, string display = null)
         {
             var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
-            start.EnvironmentVariables["HOME"] = Path.Combine(temp, "home");
+            start.EnvironmentVariables["HOME"] = Home;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (display != null) start.EnvironmentVariables["DISPLAY"] = display;
             return Process.Start(start);
         }
 
-        public void Put(string relative, string text) { Put(relative, Encoding.UTF8.GetBytes(text)); }
-        void Put(string relative, byte[] bytes) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Game, relative))); File.WriteAllBytes(Path.Combine(Game, relative), bytes); }
-        static void Write(string path, string text) { Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllText(path, text); }
+        public void Put(string relative, string text) { Write(Path.Combine(Game, relative), text); }
+        static void Write(string path, string text) { Write(path, Encoding.UTF8.GetBytes(text)); }
+        static void Write(string path, byte[] bytes) { Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllBytes(path, bytes); }
         public bool Exists(string relative) { return File.Exists(Path.Combine(Game, relative)); }
         public string Read(string relative) { return File.ReadAllText(Path.Combine(Game, relative)); }
         public void Delete(string relative) { File.Delete(Path.Combine(Game, relative)); }
