@@ -443,8 +443,8 @@ namespace UnheardAccessibility
             return items;
         }
 
-        /// <summary>A confirm or result panel: its own text, then its buttons.</summary>
-        private static void AddPanel(List<FocusItem> items, GameObject panel)
+        /// <summary>A panel read through the engine's UI: its own text, when it has any, then its buttons.</summary>
+        internal static void AddPanel(List<FocusItem> items, GameObject panel)
         {
             string text = ReflectionHelper.GetPanelText(panel);
             if (text.Length > 0) items.Add(new FocusItem { Id = "panel-text:" + panel.GetInstanceID(), Label = text, Activate = () => true });

@@ -189,25 +189,11 @@ namespace UnheardAccessibility
             }
         }
 
-        /// <summary>The panel's own text first, when it has any, then its buttons.</summary>
         private void BuildPanel(string surface, GameObject root, AccessStateManager.State state)
         {
             _surface = surface;
             _state = state;
-            string text = ReflectionHelper.GetPanelText(root);
-            if (text.Length > 0)
-                _items.Add(new FocusItem { Id = "start-" + surface + "-text", Label = text, Activate = () => true });
-            foreach (Button button in ReflectionHelper.GetButtons(root))
-            {
-                Button target = button;
-                _items.Add(new FocusItem
-                {
-                    Id = "start-" + surface + ":" + button.GetInstanceID(),
-                    Target = button.gameObject,
-                    Label = ReflectionHelper.GetButtonLabel(button),
-                    Activate = () => ReflectionHelper.InvokePointerClick(target)
-                });
-            }
+            GameInteractionHandler.AddPanel(_items, root);
         }
     }
 }
