@@ -94,6 +94,8 @@ namespace UnheardAccessibility
             }
             else if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
             {
+                // Nothing acts on this Enter until it is released; a screen's own transition patch replaces the wait.
+                StartupTransitionGuard.Begin(owner, StartupTransitionGuard.NextSurface.None);
                 if (!_items[_index].ActivateNow())
                 {
                     Main.Log.LogWarning("Start screen action failed: " + _items[_index].Id);

@@ -29,12 +29,15 @@ namespace UnheardAccessibility.Tests
             UIMainMenuComponent menu = Add<UIMainMenuComponent>("Menu", owner.StartMainMenu.transform);
             menu.IsStartMenu = true;
             menu.ButtonLstObject = Panel("Buttons", menu);
+            menu.OptionBackground = Panel("Options", menu, false);
+            Text("设置", menu.OptionBackground.transform);
+            Button("返回", menu.OptionBackground.transform, () => menu.OptionBackground.SetActive(false));
             license.gameObject.SetActive(false);
-            foreach (string label in new[] { "新游戏", "继续游戏", "退出游戏" })
+            foreach (string label in new[] { "新游戏", "游戏设置", "退出游戏" })
             {
                 UIMainMenuButton entry = Button(label, menu.ButtonLstObject.transform).gameObject.AddComponent<UIMainMenuButton>();
                 entry.TxtButton = entry.GetComponentInChildren<UnityEngine.UI.Text>(true);
-                entry.OnButtonClickAction = () => { };
+                entry.OnButtonClickAction = label == "游戏设置" ? () => menu.OptionBackground.SetActive(true) : (System.Action)(() => { });
             }
         }
 
@@ -51,9 +54,14 @@ namespace UnheardAccessibility.Tests
                 Assert.Equal(new[] { "免责声明正文。按回车继续" }, game.Press());
                 game.Press(KeyCode.Return);
                 Assert.Equal(new[] { "开始菜单。新游戏" }, game.Press());
-                Assert.Equal(new[] { "继续游戏" }, game.Press(KeyCode.DownArrow));
+                Assert.Equal(new[] { "游戏设置" }, game.Press(KeyCode.DownArrow));
                 game.Press(KeyCode.End);
                 Assert.Equal(new[] { "退出游戏" }, game.Press(KeyCode.DownArrow));
+                game.Press(KeyCode.UpArrow);
+                game.Press(KeyCode.Return);
+                // Enter still held acts on nothing in the options it opened; they are read on release.
+                Assert.Empty(game.Press(KeyCode.Return));
+                Assert.Equal(new[] { "设置。返回" }, game.Press());
             }
         }
 
