@@ -135,6 +135,8 @@ namespace UnheardAccessibility
                 // During a quick-time event the game's own keys act; it is only tracked here.
                 if (InGame()) AccessStateManager.Enter(AccessStateManager.State.Qte);
                 else AccessStateManager.Exit(AccessStateManager.State.Qte);
+                // The map coming back from a menu is a change of surface, so it is read again.
+                if (MenuOpen()) _surface = string.Empty;
                 AccessStateManager.Exit(AccessStateManager.State.Gameplay);
                 return false;
             }
@@ -279,6 +281,9 @@ namespace UnheardAccessibility
             }
             _items = source;
             string wanted = _surface == "map" || _surface == "questions" ? _lists.TakeFocus(previous) : previous;
+            // The list's own items (返回, 列表为空) are not in its snapshot; they keep focus while they are there.
+            if (!_lists.RefreshRequested && previous != null && previous.StartsWith("list:", System.StringComparison.Ordinal) &&
+                _items.Any(item => item.Id == previous)) wanted = previous;
             string returned;
             bool announce;
             // Back from a DLC question, its row takes focus; it is read only when the return asks so.

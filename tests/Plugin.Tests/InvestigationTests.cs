@@ -29,6 +29,11 @@ namespace UnheardAccessibility.Tests
                 Assert.Equal(new[] { "已前往书房" }, game.Press(KeyCode.Return));
                 Assert.Equal(1, map.Player.CurrentRoomIndex);
                 Assert.Equal(new[] { "人物列表。人物1，在客厅" }, game.Press(KeyCode.Alpha2));
+                Assert.Equal(new[] { "人物2，在书房" }, game.Press(KeyCode.DownArrow));
+                Assert.Equal(new[] { "返回" }, game.Press(KeyCode.End));
+                // Focus stays on the list's own 返回, which goes back to the rooms list.
+                Assert.Equal(new[] { "返回" }, game.Press(KeyCode.F2));
+                Assert.Equal(new[] { "房间列表。书房，1人，当前位置" }, game.Press(KeyCode.Return));
                 Assert.Equal(new[] { "问题列表。问题：凶手是谁" }, game.Press(KeyCode.Alpha3));
                 Assert.StartsWith("快速选择人物。", game.Press(KeyCode.H)[0]);
                 Assert.Equal(new[] { "人物2，在书房" }, game.Press(KeyCode.Keypad2));

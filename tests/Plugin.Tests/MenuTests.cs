@@ -8,12 +8,12 @@ namespace UnheardAccessibility.Tests
 {
     public class MenuTests
     {
-        /// <summary>The pause menu, open, over an investigation map; its options hold the display settings.</summary>
+        /// <summary>The pause menu, closed, over an investigation map; its options hold the display settings.</summary>
         private static UIMainMenuOption BuildPauseMenu()
         {
             MapScene.Build("客厅");
             UIMainMenuComponent menu = Add<UIMainMenuComponent>("MainMenu");
-            menu.Background = Panel("Background", menu);
+            menu.Background = Panel("Background", menu, false);
             Text("暂停", menu.Background.transform);
             Button("继续游戏", menu.Background.transform, menu.OnClickReturnToGame);
             menu.OptionBackground = Panel("Options", menu, false);
@@ -64,6 +64,8 @@ namespace UnheardAccessibility.Tests
             UIMainMenuOption option = null;
             using (var game = new Game("Level1", () => option = BuildPauseMenu()))
             {
+                Assert.Equal(new[] { "客厅，0人，当前位置" }, game.Press());
+                game.Press(KeyCode.Escape);
                 Assert.Equal(new[] { "暂停。继续游戏" }, game.Press());
                 Assert.Equal(new[] { "设置" }, game.Press(KeyCode.DownArrow));
                 game.Press(KeyCode.Return);
@@ -74,6 +76,10 @@ namespace UnheardAccessibility.Tests
                 Assert.True(option.BtnFullScreen.IsCheck());
                 game.Press(KeyCode.Backspace);
                 Assert.Equal(new[] { "暂停。继续游戏" }, game.Press());
+                // The map coming back after the menu closes is read once.
+                game.Press(KeyCode.Backspace);
+                Assert.Equal(new[] { "客厅，0人，当前位置" }, game.Press());
+                Assert.Empty(game.Press());
             }
         }
 
