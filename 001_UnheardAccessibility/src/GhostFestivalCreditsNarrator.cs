@@ -1,18 +1,22 @@
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using UnityEngine.UI;
 
 namespace UnheardAccessibility
 {
     /// <summary>
     /// Reads the lines the rolling DLC credits view shows. Each credit element is one line; a line
-    /// that appears for the first time is pending until it is announced or dropped.
+    /// is pending, until it is announced or dropped, once its text is new and the same as in the
+    /// frame before, so a line the game types out is read whole.
     /// </summary>
     internal sealed class GhostFestivalCreditsNarrator
     {
         private readonly HashSet<string> _seen = new HashSet<string>();
         private readonly List<string> _pending = new List<string>();
         private List<string> _lines = new List<string>();
+        private Dictionary<int, string> _lastFrame = new Dictionary<int, string>(), _thisFrame = new Dictionary<int, string>();
+        private int _frame = -1;
         private UICreditViewComponent _view;
         private bool _ended;
 
@@ -27,6 +31,12 @@ namespace UnheardAccessibility
                 _seen.Clear();
                 _pending.Clear();
             }
+            if (_frame != Time.frameCount)
+            {
+                _frame = Time.frameCount;
+                _lastFrame = _thisFrame;
+                _thisFrame = new Dictionary<int, string>();
+            }
             _lines = new List<string>();
             foreach (UICreditElementComponent element in view.GetComponentsInChildren<UICreditElementComponent>())
             {
@@ -35,8 +45,11 @@ namespace UnheardAccessibility
                     .Select(text => text.text.Trim()).ToArray());
                 if (line.Length == 0) continue;
                 _lines.Add(line);
+                int id = element.GetInstanceID();
+                _thisFrame[id] = line;
+                string last;
                 // The element's id keeps a repeated name on another line from counting as seen.
-                if (_seen.Add(element.GetInstanceID() + ":" + line) && !_ended) _pending.Add(line);
+                if (_lastFrame.TryGetValue(id, out last) && last == line && _seen.Add(id + ":" + line) && !_ended) _pending.Add(line);
             }
         }
 

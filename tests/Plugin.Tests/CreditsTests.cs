@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
 using static UnheardAccessibility.Tests.Game;
@@ -16,10 +18,11 @@ namespace UnheardAccessibility.Tests
             return save;
         }
 
-        private static void Line(UICreditViewComponent view, params string[] texts)
+        /// <summary>A credit line of the given texts; returns its last text.</summary>
+        private static Text Line(UICreditViewComponent view, params string[] texts)
         {
             UICreditElementComponent element = Add<UICreditElementComponent>("Line", view);
-            foreach (string text in texts) Text(text, element);
+            return texts.Select(text => Text(text, element)).ToArray().Last();
         }
 
         [Fact]
@@ -38,9 +41,16 @@ namespace UnheardAccessibility.Tests
                 Line(view, "策划", "甲");
             }))
             {
+                game.Press();
                 Assert.Equal(new[] { "策划。甲" }, game.Press());
-                Line(view, "程序", "乙");
-                Assert.Equal(new[] { "程序。乙" }, game.Press());
+                // A name the game types out letter by letter is read once, whole.
+                Text name = Line(view, "灯光", "王");
+                Assert.Empty(game.Press());
+                name.text = "王小";
+                Assert.Empty(game.Press());
+                name.text = "王小明";
+                Assert.Empty(game.Press());
+                Assert.Equal(new[] { "灯光。王小明" }, game.Press());
                 Assert.Empty(game.Press());
                 view.CreditSkip.SetActive(true);
                 Assert.Equal(new[] { "跳过制作人员名单" }, game.Press(KeyCode.DownArrow));
