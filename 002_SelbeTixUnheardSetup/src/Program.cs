@@ -249,9 +249,9 @@ namespace SelbeTix.UnheardSetup
             if (inventory != null)
             {
                 // Backups are deleted in the same plan that restores them, so a rollback brings
-                // both back.
-                foreach (InstalledFile original in inventory.Files.Where(f => f.OriginalHash != null)) actions[BackupPath(original.Path)] = null;
-                actions[Manifest] = null;
+                // both back. A kept file keeps its backup and the manifest for a later uninstall.
+                foreach (InstalledFile original in inventory.Files.Where(f => f.OriginalHash != null && actions.ContainsKey(f.Path))) actions[BackupPath(original.Path)] = null;
+                if (!inventory.Files.Any(f => f.OriginalHash != null && !actions.ContainsKey(f.Path))) actions[Manifest] = null;
             }
             Apply(root, actions); return completeBepInEx ? "卸载成功，已清理模组文件、日志和缓存。" : "卸载成功。已清理本模组文件；共享或已被修改的组件、日志及缓存已保留，以免影响其他内容。";
         }

@@ -74,6 +74,13 @@ namespace Installer.Tests
                 Assert.NotEqual("the game's own Tolk", steam.Read("Tolk.dll"));
                 steam.Run("2", "", "4");
                 Assert.Equal(original, steam.Snapshot());
+                // Kept for another mod, the replaced file keeps its backup, so a later uninstall restores it.
+                steam.Run("1", "", "4");
+                steam.Put("BepInEx/plugins/Other/Other.dll", "another mod");
+                steam.Run("2", "", "4");
+                steam.Delete("BepInEx/plugins/Other/Other.dll");
+                steam.Run("2", "", "4");
+                Assert.Equal(original, steam.Snapshot());
                 // With another mod present, a shared file of another version blocks the install.
                 steam.Put("BepInEx/plugins/Other/Other.dll", "another mod");
                 var blocked = steam.Snapshot();
