@@ -54,9 +54,15 @@ namespace UnheardAccessibility {
     }
 
     internal string GetActivationSpeechText() {
-      // Custom success text takes priority. Otherwise back buttons stay silent, and other items
-      // use the activated phrase, including any disabled suffix.
-      if (Success != null) return Success();
+      // Custom success text takes priority. Without it, or when it fails, back buttons stay
+      // silent, and other items use the activated phrase, including any disabled suffix.
+      if (Success != null) {
+        try {
+          return Success();
+        } catch (Exception e) {
+          DebugLogger.Log("success text failed: " + e.Message);
+        }
+      }
       string label = GetLabel();
       return label == Loc.Get("back") || label == Loc.Get("name_back")
         ? string.Empty : Loc.Get("activated", GetSpeechText());

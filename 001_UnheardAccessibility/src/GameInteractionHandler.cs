@@ -281,9 +281,6 @@ namespace UnheardAccessibility
             }
             _items = source;
             string wanted = _surface == "map" || _surface == "questions" ? _lists.TakeFocus(previous) : previous;
-            // The list's own items (返回, 列表为空) are not in its snapshot; they keep focus while they are there.
-            if (!_lists.RefreshRequested && previous != null && previous.StartsWith("list:", System.StringComparison.Ordinal) &&
-                _items.Any(item => item.Id == previous)) wanted = previous;
             string returned;
             bool announce;
             // Back from a DLC question, its row takes focus; it is read only when the return asks so.

@@ -153,10 +153,10 @@ namespace UnheardAccessibility
         {
             if (_legacyActive) { return _legacy.TakeFocus(previous); }
             var value = _requested; _requested = null; if (value != null) { return value; }
-            // Keep the previous focus while it is still in the snapshot; otherwise fall back to
-            // this list's remembered item.
-            return HasSnapshot && !_snapshot.Any(item => item.Id == previous)
-                ? _focus[_list] ?? previous : previous;
+            // Keep the previous focus while it is still in the snapshot or is one of the list's own
+            // items (back, empty placeholder); otherwise fall back to this list's remembered item.
+            return HasSnapshot && !(previous ?? string.Empty).StartsWith("list:", StringComparison.Ordinal) &&
+                !_snapshot.Any(item => item.Id == previous) ? _focus[_list] ?? previous : previous;
         }
         internal string TakeAnnouncement()
         {

@@ -496,13 +496,14 @@ namespace UnheardAccessibility
                 }
             }
 
-            // The second pass reads a string "text" property from components whose full type name
-            // contains "TMP_Text".
+            // The second pass reads a string "text" property from components that derive from
+            // TMPro.TMP_Text.
             foreach (Component component in root.GetComponentsInChildren<Component>(true))
             {
                 if (component == null || !component.gameObject.activeInHierarchy) continue;
-                if (component.GetType().FullName == null ||
-                    component.GetType().FullName.IndexOf("TMP_Text", StringComparison.Ordinal) < 0) continue;
+                Type type = component.GetType();
+                while (type != null && type.FullName != "TMPro.TMP_Text") type = type.BaseType;
+                if (type == null) continue;
                 if (component.GetComponentsInParent<Button>(true).Length != 0) continue;
                 PropertyInfo property = component.GetType().GetProperty("text", InstanceFlags);
                 if (property == null) continue;
@@ -550,8 +551,9 @@ namespace UnheardAccessibility
             foreach (Component component in root.GetComponentsInChildren<Component>(true))
             {
                 if (component == null || !component.gameObject.activeInHierarchy) continue;
-                if (component.GetType().FullName == null ||
-                    component.GetType().FullName.IndexOf("TMP_Text", StringComparison.Ordinal) < 0) continue;
+                Type type = component.GetType();
+                while (type != null && type.FullName != "TMPro.TMP_Text") type = type.BaseType;
+                if (type == null) continue;
                 if (ignoreButtonDescendants && component.GetComponentsInParent<Button>(true).Length > 0) continue;
                 PropertyInfo property = component.GetType().GetProperty("text", InstanceFlags);
                 if (property == null) continue;

@@ -1,4 +1,5 @@
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -14,8 +15,11 @@ namespace UnheardAccessibility.Tests
             MapScene.Build("客厅");
             UIMainMenuComponent menu = Add<UIMainMenuComponent>("MainMenu");
             menu.Background = Panel("Background", menu, false);
-            Text("暂停", menu.Background.transform);
-            Button("继续游戏", menu.Background.transform, menu.OnClickReturnToGame);
+            // The title and the first button are labelled by TextMeshPro.
+            Add<TextMeshProUGUI>("Title", menu.Background.transform).text = "暂停";
+            Button resume = Add<Button>("BtnResume", menu.Background.transform);
+            Add<TextMeshProUGUI>("Label", resume).text = "继续游戏";
+            resume.onClick.AddPersistentListener(menu.OnClickReturnToGame);
             menu.OptionBackground = Panel("Options", menu, false);
             Button("设置", menu.Background.transform, () => menu.OptionBackground.SetActive(true));
             Text("设置", menu.OptionBackground.transform);
