@@ -330,7 +330,7 @@ namespace SelbeTix.UnheardSetup
             try
             {
                 var engine = new PackageEngine();
-                if (args.Length == 1 && args[0] == "--self-test") { int code = SelfTests.Run(engine); return code; }
+                if (args.Length == 1 && args[0] == "--self-test") return SelfTests.Run(engine);
                 string game = null;
                 Clear(); WriteLine("正在通过注册表检测 Steam 和游戏目录……");
                 var found = SteamDiscovery.FindGames(SteamDiscovery.RegistryRoots());
@@ -391,7 +391,7 @@ namespace SelbeTix.UnheardSetup
                     dialog.ShowNewFolderButton = false; dialog.RootFolder = Environment.SpecialFolder.Desktop;
                     if (!string.IsNullOrEmpty(previous) && Directory.Exists(previous)) dialog.SelectedPath = previous;
                     // Cancelling keeps the previous folder.
-                    bool shown = dialog.ShowDialog(new ConsoleOwner()) == DialogResult.OK; if (!shown) return previous;
+                    if (dialog.ShowDialog(new ConsoleOwner()) != DialogResult.OK) return previous;
                     selected = dialog.SelectedPath;
                 }
                 string reason; if (PackageEngine.ValidateGame(selected, out reason)) return PackageEngine.NormalizeRoot(selected);
