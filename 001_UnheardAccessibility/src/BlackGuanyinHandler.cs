@@ -44,8 +44,8 @@ namespace UnheardAccessibility
         internal static bool IsMovie()
         {
             if (SceneManager.GetActiveScene().name != "MovieEstimationScene") return false;
-            GameSaveManager sa = MonoSingleton<GameSaveManager>.GetInstance;
-            return sa != null && sa.IsDlcGame() && sa.GetCurrentDlcID() == 1205600u;
+            GameSaveManager save = MonoSingleton<GameSaveManager>.GetInstance;
+            return save != null && save.IsDlcGame() && save.GetCurrentDlcID() == 1205600u;
         }
 
         private static bool Shown(GameObject target)
