@@ -126,12 +126,12 @@ namespace UnheardAccessibility
             }
             else if (Input.GetKeyDown(KeyCode.Backspace))
             {
-                var back = UnityEngine.Object.FindObjectOfType<UIMainMenuComponent>();
-                if (back == null) Fail("movie-menu");
+                var menu = UnityEngine.Object.FindObjectOfType<UIMainMenuComponent>();
+                if (menu == null) Fail("movie-menu");
                 else
                 {
                     MonoSingleton<GameVideoManager>.GetInstance.ResetToPlay(false);
-                    if (!ReflectionHelper.Invoke(back, "_escapeClick", true)) Fail("movie-menu");
+                    if (!ReflectionHelper.Invoke(menu, "_escapeClick", true)) Fail("movie-menu");
                 }
             }
             else if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
