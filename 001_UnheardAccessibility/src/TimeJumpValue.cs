@@ -2,7 +2,7 @@ using System;
 
 namespace UnheardAccessibility;
 
-/// <summary>Parses the timeJump editor: seconds, or minutes.seconds.
+/// <summary>Parses the time jump editor: seconds, or minutes.seconds.
 /// Minutes may not carry enough seconds to overflow the field.</summary>
 internal static class TimeJumpValue
 {
