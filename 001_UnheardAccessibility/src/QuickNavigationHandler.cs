@@ -89,9 +89,8 @@ namespace UnheardAccessibility
 
             // A people row retains Actor for its managed name/mark feature; do
             // not include that more specific surface in room mode.
-            foreach (FocusItem source_item in source.Where(i => i.Id.StartsWith(_surface == Surface.Rooms ? "room:" : "actor:", StringComparison.Ordinal)))
+            foreach (FocusItem target in source.Where(i => i.Id.StartsWith(_surface == Surface.Rooms ? "room:" : "actor:", StringComparison.Ordinal)))
             {
-                FocusItem target = source_item;
                 if (_surface == Surface.People && !MatchesScope(target)) continue;
                 items.Add(Copy(target, () => Activate(target),
                     _surface == Surface.Rooms ? target.DescribeDirectly : target.Describe));
