@@ -47,29 +47,29 @@ namespace UnheardAccessibility {
       // Only subtitle text in the TrialRoom scene is considered.
       if (component == null || component.gameObject.scene.name != "TrialRoom" ||
         component.GetComponent<SubtitleUpdate>() == null) return;
-      if (!(component is Graphic text_component)) return;
+      if (!(component is Graphic textComponent)) return;
 
-      int matched_chapter = -1;
+      int matchedChapter = -1;
       if (!string.IsNullOrEmpty(text) && !GameSaveManager.GetInstance.IsDlcGame()) {
         LocalizationManager localization = LocalizationManager.GetInstance;
         for (int i = 0; i < _titleTags.Length; i++) {
           if (!text.Equals(localization.GetText(_titleTags[i]), StringComparison.Ordinal)) continue;
-          matched_chapter = i;
+          matchedChapter = i;
           break;
         }
       }
       // Text that no longer matches a title clears tracking only if it comes from the tracked
       // component.
-      if (matched_chapter < 0) {
-        if (_target == text_component) Reset();
+      if (matchedChapter < 0) {
+        if (_target == textComponent) Reset();
         return;
       }
 
       // A new component or a different chapter re-arms the announcement. The same title set again
       // does not repeat it.
-      if (_target != text_component || _chapter != matched_chapter) {
-        _target = text_component;
-        _chapter = matched_chapter;
+      if (_target != textComponent || _chapter != matchedChapter) {
+        _target = textComponent;
+        _chapter = matchedChapter;
         _announced = false;
       }
     }
