@@ -208,9 +208,7 @@ namespace UnheardAccessibility
             if (target == null || string.IsNullOrEmpty(methodName)) return null;
             try
             {
-                MethodInfo method = target.GetType().GetMethod(
-                    methodName,
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                MethodInfo method = target.GetType().GetMethod(methodName, InstanceFlags);
                 return method == null
                     ? null
                     : Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target, method);
@@ -271,8 +269,7 @@ namespace UnheardAccessibility
 
             try
             {
-                foreach (MethodInfo method in type.GetMethods(
-                    BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (MethodInfo method in type.GetMethods(AllFlags))
                 {
                     if (!method.IsStatic || method.Name != methodName) continue;
                     ParameterInfo[] parameters = method.GetParameters();
@@ -317,8 +314,7 @@ namespace UnheardAccessibility
             object[] resolvedArgs = args ?? new object[0];
             try
             {
-                foreach (MethodInfo method in type.GetMethods(
-                    BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (MethodInfo method in type.GetMethods(AllFlags))
                 {
                     if (!method.IsStatic || method.Name != methodName) continue;
                     ParameterInfo[] parameters = method.GetParameters();
@@ -605,9 +601,7 @@ namespace UnheardAccessibility
                 var data = new PointerEventData(EventSystem.current);
                 data.button = PointerEventData.InputButton.Left;
                 data.pointerPress = target.gameObject;
-                MethodInfo method = target.GetType().GetMethod(
-                    methodName,
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                MethodInfo method = target.GetType().GetMethod(methodName, InstanceFlags);
 
                 if (method == null) return false;
                 method.Invoke(target, new object[] { data });
