@@ -212,7 +212,6 @@ namespace UnheardAccessibility
             List<Button> buttons = ReflectionHelper.GetButtons(root);
             foreach (Selectable control in root.GetComponentsInChildren<Selectable>())
             {
-                Selectable target = control;
                 string id = "ui:" + control.GetInstanceID();
                 if (control is UIMainMenuCheckButton check && check.IsActive())
                 {
