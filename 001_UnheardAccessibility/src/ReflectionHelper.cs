@@ -525,8 +525,8 @@ namespace UnheardAccessibility
         private static void AddUniqueText(List<string> values, string text)
         {
             if (string.IsNullOrEmpty(text)) return;
-            string safe = text.Trim();
-            if (safe.Length > 0 && !values.Contains(safe)) values.Add(safe);
+            string trimmed = text.Trim();
+            if (trimmed.Length > 0 && !values.Contains(trimmed)) values.Add(trimmed);
         }
 
         /// <summary>
