@@ -341,12 +341,12 @@ namespace UnheardAccessibility
         private static List<NameFrameUI> Frames(SpAnswerPanelDLCBase panel)
         {
             // Returns null for any other panel type, so callers check before use.
-            var m1 = panel as SpAnswerPanelDLC1;
-            if (m1 != null) return m1.FrameList;
-            var m2 = panel as SpAnswerPanelDLC2;
-            if (m2 != null) return m2.FrameList;
-            var m3 = panel as SpAnswerPanelDLC3;
-            return m3 == null ? null : m3.FrameList;
+            var dlc1Panel = panel as SpAnswerPanelDLC1;
+            if (dlc1Panel != null) return dlc1Panel.FrameList;
+            var dlc2Panel = panel as SpAnswerPanelDLC2;
+            if (dlc2Panel != null) return dlc2Panel.FrameList;
+            var dlc3Panel = panel as SpAnswerPanelDLC3;
+            return dlc3Panel == null ? null : dlc3Panel.FrameList;
         }
 
         private static string FrameId(NameFrameUI frame)
