@@ -288,9 +288,9 @@ namespace UnheardAccessibility
                                 // Refresh moves focus there.
                                 var next = target.Index + 1;
                                 target.OnClickAddBtn();
-                                var nexts = Frames(panel);
-                                if (next < nexts.Count)
-                                    _pendingId = FrameId(nexts[next]);
+                                var updated = Frames(panel);
+                                if (next < updated.Count)
+                                    _pendingId = FrameId(updated[next]);
                             });
                     if (target.DeleteBtn != null
                         && target.DeleteBtn.IsInteractable()
