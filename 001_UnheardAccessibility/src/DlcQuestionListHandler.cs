@@ -86,7 +86,7 @@ namespace UnheardAccessibility
                 return;
             }
 
-            int questionCount = items.Count;
+            int countBefore = items.Count;
             foreach (var question in root.QuestionPanel.GetComponentsInChildren<QuestionUI>().OrderBy(q => q.QuestionIndex))
             {
                 QuestionUI target = question;
@@ -109,7 +109,7 @@ namespace UnheardAccessibility
                 });
             }
             // Without any question rows there is nothing to submit, so no submit item is added.
-            if (items.Count == questionCount)
+            if (items.Count == countBefore)
             {
                 return;
             }
@@ -132,8 +132,8 @@ namespace UnheardAccessibility
             {
                 return ReflectionHelper.GetText(question);
             }
-            LocalizationUIText saved = text.GetComponent<LocalizationUIText>();
-            return saved == null ? ReflectionHelper.GetText(text) : saved.GetText();
+            LocalizationUIText localized = text.GetComponent<LocalizationUIText>();
+            return localized == null ? ReflectionHelper.GetText(text) : localized.GetText();
         }
 
         private static bool OpenPanel(UIRoot root)
@@ -267,12 +267,12 @@ namespace UnheardAccessibility
             {
                 return false;
             }
-            var button = root.AnswerPanel.GetComponentInChildren<SpAnswerPanelDLCBase>();
-            if (button == null)
+            var panel = root.AnswerPanel.GetComponentInChildren<SpAnswerPanelDLCBase>();
+            if (panel == null)
             {
                 return false;
             }
-            button.OnClickSubmitBtn();
+            panel.OnClickSubmitBtn();
             return true;
         }
 
