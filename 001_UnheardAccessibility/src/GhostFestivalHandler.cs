@@ -412,7 +412,7 @@ namespace UnheardAccessibility
             }
             double[] times = chineseIntro ? _cardTimes : _endingCardTimes;
             string[] keys = chineseIntro ? _cardKeys : _endingCardKeys;
-            var lines = new System.Collections.Generic.List<string>();
+            var lines = new List<string>();
             // The loop catches up on every card whose time has passed, so a seek past several
             // thresholds reads them together. For example, jumping to 100s in the intro reads the
             // title and legend cards in one line set. This relies on each times array being
