@@ -17,7 +17,7 @@ namespace UnheardAccessibility
             if (save == null || !save.IsDlcGame()) return null;
             switch (save.GetCurrentDlcID())
             {
-                case 1065280:
+                case FatalScriptStoryHandler.FatalId:
                 case 1123960:
                 case 1205600:
                     return menu.CreditCom;

@@ -12,7 +12,7 @@ using UnityEngine.Video;
 /// </summary>
 internal sealed class FatalScriptStoryHandler
 {
-    const uint FatalId = 1065280;
+    internal const uint FatalId = 1065280;
     readonly List<FocusItem> _items = new List<FocusItem>();
     int _index;
     MovieEstimationCanvas _canvas;

@@ -29,7 +29,7 @@ namespace UnheardAccessibility
             if (scene != "FreeDLCLevel1" && scene != "FreeDLCLevel2")
                 return false;
             return GameMgr.GetInstance != null
-                && GameMgr.GetInstance.DlcVersionTag == 1065280u;
+                && GameMgr.GetInstance.DlcVersionTag == FatalScriptStoryHandler.FatalId;
         }
 
         private static bool Shown(GameObject target)
