@@ -328,8 +328,8 @@ namespace UnheardAccessibility
             // name DLC_Level01_CN.webm appears under three different folders. The folder, the app
             // id and the '/' boundary together keep one DLC's video from picking up another's
             // table. The comparison is ordinal and ignores case.
-            if (app == 1065280 && u.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalOne;
-            if (app == 1065280 && u.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level02_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalTwo;
+            if (app == FatalScriptStoryHandler.FatalId && u.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalOne;
+            if (app == FatalScriptStoryHandler.FatalId && u.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level02_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalTwo;
             // The app id check runs before the string test, so a url from another DLC skips the
             // comparison.
             if (app == 1123960 && u.EndsWith("/StreamingAssets_2ND_DLC/video/SecondDLCTitle_Cn.webm", System.StringComparison.OrdinalIgnoreCase)) return GhostIntro;

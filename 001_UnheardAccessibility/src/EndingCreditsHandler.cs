@@ -40,7 +40,7 @@ namespace UnheardAccessibility
             GameSaveManager save = GameSaveManager.GetInstance;
             // Rolling credits apply only to these two DLC IDs in the credit scene.
             return save != null && save.IsDlcGame() &&
-                (save.GetCurrentDlcID() == 1065280u ||
+                (save.GetCurrentDlcID() == FatalScriptStoryHandler.FatalId ||
                     save.GetCurrentDlcID() == 1205600u);
         }
 
