@@ -1,5 +1,5 @@
 // Stand-in for the mod loader (BepInEx): the plugin base class with its Logger, the plugin
-// attribute, and the configuration namespace that fatalscript.cs imports. The loader's own part,
+// attribute, and the configuration namespace that FatalScriptAnswerHandler.cs imports. The loader's own part,
 // adding the plugin to a GameObject, is done by the host in example/.
 using System;
 using UnityEngine;
