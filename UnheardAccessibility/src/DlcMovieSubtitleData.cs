@@ -323,19 +323,19 @@ namespace UnheardAccessibility
             // Backslashes become forward slashes so Windows-style paths match the suffixes below.
             // For example, "...\StreamingAssets_FREE_DLC\video\DLC_Level01_CN.webm" turns into the
             // '/' form. Only the separator changes, and case is left to the comparison.
-            var u = url.Replace('\\', '/');
+            var path = url.Replace('\\', '/');
             // The suffix includes the DLC folder and a leading '/'. This matters because the file
             // name DLC_Level01_CN.webm appears under three different folders. The folder, the app
             // id and the '/' boundary together keep one DLC's video from picking up another's
             // table. The comparison is ordinal and ignores case.
-            if (app == FatalScriptStoryHandler.FatalId && u.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalOne;
-            if (app == FatalScriptStoryHandler.FatalId && u.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level02_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalTwo;
+            if (app == FatalScriptStoryHandler.FatalId && path.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalOne;
+            if (app == FatalScriptStoryHandler.FatalId && path.EndsWith("/StreamingAssets_FREE_DLC/video/DLC_Level02_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return FatalTwo;
             // The app id check runs before the string test, so a url from another DLC skips the
             // comparison.
-            if (app == 1123960 && u.EndsWith("/StreamingAssets_2ND_DLC/video/SecondDLCTitle_Cn.webm", System.StringComparison.OrdinalIgnoreCase)) return GhostIntro;
-            if (app == 1123960 && u.EndsWith("/StreamingAssets_2ND_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return GhostDiary;
-            if (app == 1205600 && u.EndsWith("/StreamingAssets_3RD_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return BlackOne;
-            if (app == 1205600 && u.EndsWith("/StreamingAssets_3RD_DLC/video/DLC_Level02_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return BlackTwo;
+            if (app == 1123960 && path.EndsWith("/StreamingAssets_2ND_DLC/video/SecondDLCTitle_Cn.webm", System.StringComparison.OrdinalIgnoreCase)) return GhostIntro;
+            if (app == 1123960 && path.EndsWith("/StreamingAssets_2ND_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return GhostDiary;
+            if (app == 1205600 && path.EndsWith("/StreamingAssets_3RD_DLC/video/DLC_Level01_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return BlackOne;
+            if (app == 1205600 && path.EndsWith("/StreamingAssets_3RD_DLC/video/DLC_Level02_CN.webm", System.StringComparison.OrdinalIgnoreCase)) return BlackTwo;
             // Any other app id or path ends here, including the same file name under a folder not
             // listed above.
             return null;
