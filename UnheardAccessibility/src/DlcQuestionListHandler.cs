@@ -283,7 +283,7 @@ namespace UnheardAccessibility
             // A choice is marked only when the selected, flagged, non-BOOLMOVIE frame's current
             // key equals the choice's key.
             NameFrameUI mark = root.AnswerPanel.GetComponentsInChildren<NameFrameUI>().FirstOrDefault(
-                value => value.Selected && value.Type != ENameFrameType.BOOLMOVIE);
+                frame => frame.Selected && frame.Type != ENameFrameType.BOOLMOVIE);
             bool marked = mark != null && mark.Flagged && mark.CurrentKeyIndex == ReflectionHelper.GetInt(choice, "CurrentKey");
             return name + ". " + Loc.Get(marked ? "selected_state" : "not_selected_state");
         }
