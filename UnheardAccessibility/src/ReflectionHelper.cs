@@ -71,8 +71,7 @@ namespace UnheardAccessibility
 
             try
             {
-                UnityEngine.Object[] objects = Resources.FindObjectsOfTypeAll(type);
-                foreach (UnityEngine.Object obj in objects)
+                foreach (UnityEngine.Object obj in Resources.FindObjectsOfTypeAll(type))
                 {
                     var component = obj as Component;
                     if (component != null && component.gameObject != null && component.gameObject.activeInHierarchy &&
