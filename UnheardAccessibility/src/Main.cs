@@ -29,7 +29,7 @@ namespace UnheardAccessibility
         private UiNavigationHandler uiNavigation;
         private GameInteractionHandler gameplay;
         private FatalScriptAnswerHandler _fatalAnswers;
-        private bool _fatalOwnsFocus;
+        private bool _fatalAnswersOwnsFocus;
         private FatalScriptStoryHandler _fatalStory;
         private bool _fatalStoryOwnsFocus;
         private EndingCreditsHandler _endingCredits;
@@ -132,12 +132,12 @@ namespace UnheardAccessibility
             _fatalStoryOwnsFocus = fatalStory;
             bool blackGuanyin = _blackGuanyin.OwnsFocus;
             bool fatalAnswers = _fatalAnswers.OwnsFocus;
-            if (fatalAnswers != _fatalOwnsFocus)
+            if (fatalAnswers != _fatalAnswersOwnsFocus)
             {
                 gameplay.Reset();
                 uiNavigation.Reset();
             }
-            _fatalOwnsFocus = fatalAnswers;
+            _fatalAnswersOwnsFocus = fatalAnswers;
             // Here the reset happens only when this handler gains focus. Losing it leaves the
             // other cursors as they are.
             if (blackGuanyin && !_blackOwnsFocus)
@@ -294,7 +294,7 @@ namespace UnheardAccessibility
             DlcNewGameContext.ResetForScene(scene.name);
             _ghostFestival.Reset();
             _fatalAnswers.Reset();
-            _fatalOwnsFocus = false;
+            _fatalAnswersOwnsFocus = false;
             _fatalStory.Reset();
             _fatalStoryOwnsFocus = false;
             _endingCredits.Reset();
