@@ -7,13 +7,13 @@ namespace UnheardAccessibility
 {
     internal sealed class InvestigationListsHandler
     {
-        private readonly QuickNavigationHandler _legacy = new QuickNavigationHandler();
+        private readonly QuickNavigationHandler _quick = new QuickNavigationHandler();
         /// <summary>
         /// One slot per list, indexed by _list (0 to 2) in the same order as Prefixes and Labels.
         /// </summary>
         private readonly string[] _focus = new string[3];
         private int _list;
-        private bool _legacyActive;
+        private bool _quickActive;
         private bool _refreshRequested;
         private bool _available;
         private string _requested, _announcement;
@@ -22,23 +22,23 @@ namespace UnheardAccessibility
 
         internal bool RefreshRequested
         {
-            get { return _refreshRequested || _legacyActive && _legacy.RefreshRequested; }
+            get { return _refreshRequested || _quickActive && _quick.RefreshRequested; }
             private set { _refreshRequested = value; }
         }
         internal bool HasSnapshot { get { return _available && _snapshot != null; } }
-        internal bool OwnsCategoryArrows { get { return _legacyActive && _legacy.OwnsCategoryArrows; } }
+        internal bool OwnsCategoryArrows { get { return _quickActive && _quick.OwnsCategoryArrows; } }
         internal static bool HasSwitchKey
         {
             get
             {
                 return Input.GetKeyDown(KeyCode.Alpha1) || Input.GetKeyDown(KeyCode.Alpha2) ||
-                       Input.GetKeyDown(KeyCode.Alpha3) || HasLegacyKey;
+                       Input.GetKeyDown(KeyCode.Alpha3) || HasQuickKey;
             }
         }
 
         private static readonly string[] Prefixes = { "room:", "actor:", "question:" };
         private static readonly string[] Labels = { "list_rooms", "list_people", "list_questions" };
-        private static bool HasLegacyKey
+        private static bool HasQuickKey
         {
             get { return Input.GetKeyDown(KeyCode.G) || Input.GetKeyDown(KeyCode.H); }
         }
@@ -46,14 +46,14 @@ namespace UnheardAccessibility
         internal void Configure(Func<int> room, Func<bool> returnToMap)
         {
             _returnToMap = returnToMap;
-            _legacy.Configure(room, ReturnToMap);
+            _quick.Configure(room, ReturnToMap);
         }
         internal bool ReturnToMap()
         {
             // If the callback reports failure, nothing changes; a missing callback still resets to
             // the rooms list.
             if (_returnToMap != null && !_returnToMap()) { return false; }
-            _legacyActive = false; _legacy.Reset(); _list = 0;
+            _quickActive = false; _quick.Reset(); _list = 0;
             // The empty-string fallback keeps the request non-null, so TakeFocus returns it
             // instead of the previous focus.
             _requested = _focus[0] ?? string.Empty;
@@ -62,7 +62,7 @@ namespace UnheardAccessibility
         }
         internal void Reset()
         {
-            BeginScan(); _legacy.Reset(); _legacyActive = false;
+            BeginScan(); _quick.Reset(); _quickActive = false;
             _requested = null; _announcement = null; RefreshRequested = false;
         }
         internal void ResetScene()
@@ -70,14 +70,14 @@ namespace UnheardAccessibility
             // Unlike Reset, this also forgets the remembered focus and the chosen list.
             Reset(); _list = 0; Array.Clear(_focus, 0, 3);
         }
-        internal void BeginScan() { _available = false; _snapshot = null; _legacy.BeginScan(); }
+        internal void BeginScan() { _available = false; _snapshot = null; _quick.BeginScan(); }
         internal List<FocusItem> ProjectNames(List<FocusItem> source)
         {
-            return _legacyActive ? _legacy.ProjectNames(source) : source;
+            return _quickActive ? _quick.ProjectNames(source) : source;
         }
         internal List<FocusItem> ProjectQuestions(List<FocusItem> source)
         {
-            _list = 2; _legacyActive = false; _legacy.Reset();
+            _list = 2; _quickActive = false; _quick.Reset();
             return Project(source);
         }
         internal List<FocusItem> Project(List<FocusItem> source)
@@ -88,7 +88,7 @@ namespace UnheardAccessibility
         internal List<FocusItem> ProjectCurrentSnapshot()
         {
             var output = new List<FocusItem>(); if (!HasSnapshot) { return output; }
-            if (_legacyActive) { return _legacy.Project(_snapshot); }
+            if (_quickActive) { return _quick.Project(_snapshot); }
             output.AddRange(_snapshot.Where(item => item.Id.StartsWith(Prefixes[_list], StringComparison.Ordinal)));
             if (output.Count == 0)
             {
@@ -110,30 +110,30 @@ namespace UnheardAccessibility
         }
         internal bool HandleKeys(List<FocusItem> items, int index, Action<int> select)
         {
-            // Arrow keys go to the legacy handler before the modifier check, so they still reach
+            // Arrow keys go to quick navigation before the modifier check, so they still reach
             // it while Ctrl or Alt is held.
             if (OwnsCategoryArrows &&
                 (Input.GetKeyDown(KeyCode.LeftArrow) ||
                 Input.GetKeyDown(KeyCode.RightArrow)))
-                return _legacy.HandleKeys(items, index, select);
+                return _quick.HandleKeys(items, index, select);
             if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl) ||
                 Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt))
                 return false;
             if (!(Input.GetKeyDown(KeyCode.Alpha1) || Input.GetKeyDown(KeyCode.Alpha2) || Input.GetKeyDown(KeyCode.Alpha3)))
             {
-                // G or H enters legacy mode only after a scan has produced a snapshot; the same
-                // key press is then handled by the legacy handler.
-                if (_available && HasLegacyKey)
+                // G or H enters quick navigation only after a scan has produced a snapshot; the
+                // same key press is then handled by quick navigation.
+                if (_available && HasQuickKey)
                 {
-                    _legacyActive = true; _legacy.Project(_snapshot);
+                    _quickActive = true; _quick.Project(_snapshot);
                 }
-                return _legacyActive && _legacy.HandleKeys(items, index, select);
+                return _quickActive && _quick.HandleKeys(items, index, select);
             }
             if (!_available) { return false; }
             // Store the focus of the list being left before _list changes, so returning to it
             // restores that item.
             if (index >= 0 && index < items.Count) { Remember(items[index]); }
-            _legacyActive = false; _legacy.Reset();
+            _quickActive = false; _quick.Reset();
             if (Input.GetKeyDown(KeyCode.Alpha1)) { _list = 0; }
             else if (Input.GetKeyDown(KeyCode.Alpha2)) { _list = 1; }
             else if (Input.GetKeyDown(KeyCode.Alpha3)) { _list = 2; }
@@ -145,13 +145,13 @@ namespace UnheardAccessibility
         {
             // Only ids from the current list, or shared ids present in the snapshot, are stored;
             // other lists' ids never overwrite this slot.
-            if (_legacyActive) { return; } if (HasSnapshot && item != null && (item.Id.StartsWith(Prefixes[_list], StringComparison.Ordinal) ||
+            if (_quickActive) { return; } if (HasSnapshot && item != null && (item.Id.StartsWith(Prefixes[_list], StringComparison.Ordinal) ||
                 (!Prefixes.Any(prefix => item.Id.StartsWith(prefix, StringComparison.Ordinal)) &&
                 _snapshot.Any(value => value.Id == item.Id)))) { _focus[_list] = item.Id; }
         }
         internal string TakeFocus(string previous)
         {
-            if (_legacyActive) { return _legacy.TakeFocus(previous); }
+            if (_quickActive) { return _quick.TakeFocus(previous); }
             var value = _requested; _requested = null; if (value != null) { return value; }
             // Keep the previous focus while it is still in the snapshot or is one of the list's own
             // items (back, empty placeholder); otherwise fall back to this list's remembered item.
@@ -160,9 +160,9 @@ namespace UnheardAccessibility
         }
         internal string TakeAnnouncement()
         {
-            // Only the own flag is cleared here; a pending _announcement stays until legacy mode
-            // ends.
-            if (_legacyActive) { _refreshRequested = false; return _legacy.TakeAnnouncement(); }
+            // Only the own flag is cleared here; a pending _announcement stays until quick
+            // navigation ends.
+            if (_quickActive) { _refreshRequested = false; return _quick.TakeAnnouncement(); }
             var value = _announcement; _announcement = null; RefreshRequested = false; return value;
         }
     }
