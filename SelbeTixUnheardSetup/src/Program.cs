@@ -344,7 +344,7 @@ namespace SelbeTix.UnheardSetup
                     if (answer != "1" && answer != "2") { Pause("输入无效，请输入1、2、3或4。"); continue; }
                     // A null or invalid folder fails validation here instead of throwing, and the
                     // user is offered the picker again.
-                    string reason; if (!PackageEngine.ValidateGame(game, out reason)) { WriteLine("尚未选择有效的游戏目录。回车选择文件夹，输入4返回菜单。"); var c = ReadLine(); if (c == null) return 0; if (c.Trim() == "4") continue; game = ChooseFolder(game); if (!PackageEngine.ValidateGame(game, out reason)) continue; }
+                    string reason; if (!PackageEngine.ValidateGame(game, out reason)) { WriteLine("尚未选择有效的游戏目录。回车选择文件夹，输入4返回菜单。"); var reply = ReadLine(); if (reply == null) return 0; if (reply.Trim() == "4") continue; game = ChooseFolder(game); if (!PackageEngine.ValidateGame(game, out reason)) continue; }
                     if (!WaitForGame(game)) continue;
                     try
                     {
