@@ -146,8 +146,7 @@ namespace UnheardAccessibility
 
         private void Activate(FocusItem item)
         {
-            var success = item.ActivateNow();
-            if (!success)
+            if (!item.ActivateNow())
             {
                 Main.Log.LogWarning(
                     "Fatal Script answer action failed: " + item.Id);
