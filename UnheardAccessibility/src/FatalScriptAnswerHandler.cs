@@ -183,7 +183,7 @@ namespace UnheardAccessibility
         private bool Refresh()
         {
             // Captured before the list is cleared so focus can be kept across rebuilds.
-            var id = _index < _items.Count ? _items[_index].Id : null;
+            var oldId = _index < _items.Count ? _items[_index].Id : null;
             var oldSurface = _surface;
             _items.Clear();
             var root = UIRoot.GetInstance;
@@ -196,7 +196,7 @@ namespace UnheardAccessibility
             // opened it. Any other surface change drops the old id. Otherwise the same item stays
             // focused.
             var desired = _pendingId ?? (changed && oldSurface == "picker"
-                ? _returnId : changed ? null : id);
+                ? _returnId : changed ? null : oldId);
             _pendingId = null;
             _index = _items.FindIndex(i => i.Id == desired);
             // Fall back to the first name slot, then to the first item.
@@ -204,7 +204,7 @@ namespace UnheardAccessibility
                 _index = _items.FindIndex(i => i.Id.StartsWith("fatal-frame:"));
             if (_index < 0) _index = 0;
             // A first build has no old id, so it counts as a change and Tick reads the new focus.
-            return changed || id == null;
+            return changed || oldId == null;
         }
 
         private void BuildPicker(UIRoot root)
