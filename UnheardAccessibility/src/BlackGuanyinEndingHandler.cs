@@ -89,11 +89,11 @@ internal sealed class BlackGuanyinEndingHandler {
             FocusItem item = _items.FirstOrDefault(i => i.Id == "black-ending-back");
             if (item != null) Activate(item);
         } else if (Input.GetKeyDown(KeyCode.Delete)) {
-            FocusItem target = _items[_index];
+            FocusItem item = _items[_index];
             ThirdDLCEndingLogic logic = CurrentLogic();
             // Clearing applies only while the question item is focused and the lock frame is
             // shown.
-            if (target.Id == "black-ending-question" && EnsureAnswerPanel(logic)) {
+            if (item.Id == "black-ending-question" && EnsureAnswerPanel(logic)) {
                 DlcAnswerDeleteHandler.Clear(logic.AnswerPanel.CurrentLockFrame, Loc.Get("black_answer_single_person_slot"), () => Refresh());
             }
         } else if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) Activate(_items[_index]);
