@@ -68,8 +68,8 @@ namespace UnheardAccessibility
         private static bool Shown(GameObject target) => target != null && target.activeInHierarchy;
         private static bool MenuOpen()
         {
-            UIMainMenuComponent m = Active<UIMainMenuComponent>();
-            return m != null && (Shown(m.Background) || Shown(m.OptionBackground) || m.DoubleCheckCom != null && Shown(m.DoubleCheckCom.gameObject));
+            UIMainMenuComponent menu = Active<UIMainMenuComponent>();
+            return menu != null && (Shown(menu.Background) || Shown(menu.OptionBackground) || menu.DoubleCheckCom != null && Shown(menu.DoubleCheckCom.gameObject));
         }
         private static bool OwnSurface()
         {
