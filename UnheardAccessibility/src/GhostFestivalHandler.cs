@@ -84,10 +84,10 @@ namespace UnheardAccessibility
                 return Active<UICreditViewComponent>() != null;
             if (IsForcedStory())
                 return true;
-            UIRoot r = UIRoot.GetInstance;
+            UIRoot root = UIRoot.GetInstance;
             // The answer panel is owned only when the question list, confirm panel and result
             // panel are all hidden.
-            return r != null && Shown(r.AnswerPanel) && r.AnswerPanel.GetComponent<SpecialAnswerPanelController>() != null && !DlcQuestionListHandler.IsList(r) && !Shown(r.ConfirmPanel) && !Shown(r.ResultPanel);
+            return root != null && Shown(root.AnswerPanel) && root.AnswerPanel.GetComponent<SpecialAnswerPanelController>() != null && !DlcQuestionListHandler.IsList(root) && !Shown(root.ConfirmPanel) && !Shown(root.ResultPanel);
         }
         internal bool OwnsFocus => OwnSurface();
         /// <summary>
@@ -180,8 +180,8 @@ namespace UnheardAccessibility
             // and result panels keep native submit.
             if (target == null || !IsMap() || MenuOpen() || !Input.GetKeyDown(KeyCode.Return) && !Input.GetKeyDown(KeyCode.Space) && !Input.GetKeyDown(KeyCode.KeypadEnter))
                 return false;
-            UIRoot r = UIRoot.GetInstance;
-            if (r != null && (Shown(r.ConfirmPanel) || Shown(r.ResultPanel)))
+            UIRoot root = UIRoot.GetInstance;
+            if (root != null && (Shown(root.ConfirmPanel) || Shown(root.ResultPanel)))
                 return false;
             if (target.GetComponentInParent<SpecialAnswerPanelController>() != null)
                 return true;
