@@ -517,8 +517,8 @@ namespace UnheardAccessibility
             // A slot's label comes from the clear-button frame one index below it. For example,
             // slot Index 3 uses the clear-button frame at Index 2; without one it is read as
             // position 4.
-            NameFrameUI name = owner == null ? null : owner.GetComponentsInChildren<NameFrameUI>().FirstOrDefault(value => value.Type == ENameFrameType.BTN_Clear && value.Index == frame.Index - 1);
-            return name == null ? Loc.Get("ghost_answer_position", frame.Index + 1) : ReflectionHelper.GetText(name.NameText);
+            NameFrameUI clearFrame = owner == null ? null : owner.GetComponentsInChildren<NameFrameUI>().FirstOrDefault(candidate => candidate.Type == ENameFrameType.BTN_Clear && candidate.Index == frame.Index - 1);
+            return clearFrame == null ? Loc.Get("ghost_answer_position", frame.Index + 1) : ReflectionHelper.GetText(clearFrame.NameText);
         }
         private void AddButton(Button button, string id, string labelKey, Action action)
         {
