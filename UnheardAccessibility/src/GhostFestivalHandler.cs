@@ -349,8 +349,7 @@ namespace UnheardAccessibility
         private void BuildMovie()
         {
             _surface = "movie";
-            GameVideoManager manager = GameVideoManager.GetInstance;
-            UnityEngine.Video.VideoPlayer video = manager.GetComponent<UnityEngine.Video.VideoPlayer>();
+            UnityEngine.Video.VideoPlayer video = GameVideoManager.GetInstance.GetComponent<UnityEngine.Video.VideoPlayer>();
             MovieEstimationCanvas canvas = Active<MovieEstimationCanvas>();
             if (video == null || canvas == null)
                 return;
