@@ -61,10 +61,10 @@ namespace UnheardAccessibility
             GameMgr game = GameMgr.GetInstance;
             UIRoot ui = UIRoot.GetInstance;
             if (game == null || ui == null || game.StoryTimeline == null || ui.PlayPanel == null) return;
-            TimelineManager timeline = TimelineManager.GetInstance;
+            TimelineManager timelineManager = TimelineManager.GetInstance;
             if (game.CurrentGameState == GameMgr.GameState.StoryPlaying &&
-                timeline != null && timeline.CurrentTimeline != null &&
-                timeline.CurrentTimeline == game.StoryTimeline)
+                timelineManager != null && timelineManager.CurrentTimeline != null &&
+                timelineManager.CurrentTimeline == game.StoryTimeline)
             {
                 Clear();
                 return;
