@@ -94,14 +94,13 @@ namespace UnheardAccessibility
                 return false;
 
             GlobalManager global = MonoSingleton<GlobalManager>.GetInstance;
-            TimelineManager manager;
             if (global != null)
             {
                 if (global.IsPaused) return false;
                 FlowStatusLogic reading = global.GetCurrentFlowStatusLogic();
                 if (reading != null && reading.StatusType == EFlowStatusType.NOTIFICATION) return false;
             }
-            manager = TimelineManager.GetInstance;
+            TimelineManager manager = TimelineManager.GetInstance;
             return manager != null && manager.CurrentTimeline == mgr.StoryTimeline;
         }
 
