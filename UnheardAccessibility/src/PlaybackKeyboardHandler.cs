@@ -97,8 +97,8 @@ namespace UnheardAccessibility
             if (global != null)
             {
                 if (global.IsPaused) return false;
-                FlowStatusLogic reading = global.GetCurrentFlowStatusLogic();
-                if (reading != null && reading.StatusType == EFlowStatusType.NOTIFICATION) return false;
+                FlowStatusLogic flow = global.GetCurrentFlowStatusLogic();
+                if (flow != null && flow.StatusType == EFlowStatusType.NOTIFICATION) return false;
             }
             TimelineManager manager = TimelineManager.GetInstance;
             return manager != null && manager.CurrentTimeline == mgr.StoryTimeline;
