@@ -33,7 +33,7 @@ namespace UnheardAccessibility
                 return ToggleChapterRecording();
             }
 
-            bool position = Input.GetKeyDown(KeyCode.P);
+            bool announcePosition = Input.GetKeyDown(KeyCode.P);
             if (!CanSeekInvestigation()) return false;
             int direction = Input.GetKeyDown(KeyCode.LeftArrow) ? -1 : 1;
             double step = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)
@@ -47,7 +47,7 @@ namespace UnheardAccessibility
             UIRoot root = UIRoot.GetInstance;
             if (mgr == null || manager == null || mgr.StoryTimeline == null
                 || manager.CurrentTimeline != mgr.StoryTimeline || root == null) return true;
-            if (position)
+            if (announcePosition)
             {
                 ScreenReader.Say(Loc.Get("playback_position",
                     FormatTime(manager.GetCurrentTime()), FormatTime(mgr.StoryTimeline.GetTotalTime())));
