@@ -33,7 +33,7 @@ namespace UnheardAccessibility
             if (EventSystem.current != null)
             {
                 var selected = EventSystem.current.currentSelectedGameObject;
-                if (selected != null && selected.GetComponentInParent<UnityEngine.UI.InputField>() != null)
+                if (selected != null && selected.GetComponentInParent<InputField>() != null)
                     return false;
             }
 
